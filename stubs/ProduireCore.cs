@@ -44,9 +44,9 @@ namespace Produire.TypeModel {
 				using (ResourceReader reader = new ResourceReader(entry.GetManifestResourceStream(set)))
 					foreach (DictionaryEntry e in reader) {
 						if (!(e.Value is byte[])) continue;
-						string name = (string)e.Key;
+						string name = (string)e.Key, simpleName = new AssemblyName(name).Name;
 						foreach (Assembly asm in list.Values)
-							if (asm.GetName().Name == new AssemblyName(name).Name) all[name] = asm;
+							if (asm.GetName().Name == simpleName) all[name] = asm;
 					}
 			}
 			return all;
