@@ -4,6 +4,8 @@
 set -e
 cd "$(dirname "$0")"
 app=降車ボタン早押し選手権
+# obj/ starts empty: csharp -e exits 0 even when its snippet fails, so no earlier resource set may stand in.
+rm -rf obj
 mkdir -p obj bin
 # The names that MainClass asks its resource set for.
 grep -o 'GetObject("[^"]*")' src/MainClass.cs | sed 's/^GetObject("//; s/")$//' > obj/names
