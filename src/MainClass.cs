@@ -48,7 +48,7 @@ internal class MainClass {
 		rm = new ResourceManager("降車ボタン早押し選手権.PApplication", typeof(MainClass).Assembly);
 		// Hooked before the first load so that dependencies of the assemblies loaded below can
 		// also be served from resources.
-		AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(Resolve);
+		AppDomain.CurrentDomain.AssemblyResolve += Resolve;
 		// The first three resources are looked up by short name, but they are still stored under
 		// their full names.
 		Assembly asm = Assembly.Load((byte[])rm.GetObject("utopiatHost"));
@@ -112,7 +112,7 @@ internal class MainClass {
 	internal void RunCode(string[] args) {
 		list = PluginManager.GetResourceAssemblies(list);
 		// After this, assemblies that are not yet loaded are no longer served from resources.
-		AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(Resolve);
+		AppDomain.CurrentDomain.AssemblyResolve -= Resolve;
 		PluginManager.LoadBaseLibrary();
 		PluginManager pm = new PluginManager();
 		// The second argument is the file name under which each library is registered. The first
