@@ -106,8 +106,7 @@ internal class MainClass {
 		Application.EnableVisualStyles();
 		// This must run before any control is created, or it throws.
 		Application.SetCompatibleTextRenderingDefault(false);
-		MainClass m = new MainClass();
-		m.RunCode(args);
+		new MainClass().RunCode(args);
 	}
 	internal void RunCode(string[] args) {
 		list = PluginManager.GetResourceAssemblies(list);
@@ -137,11 +136,10 @@ internal class MainClass {
 		pm.LoadAsStandard(list["Produire.PGraphics, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.PGraphics.dll");
 		pm.LoadAsStandard(list["Produire.SystemInfo, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.SystemInfo.dll");
 		pm.LoadAsStandard(list["Produire.WinControl, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.WinControl.dll");
-		// The entry assembly carries the embedded script that is loaded below.
-		Assembly asm = Assembly.GetEntryAssembly();
 		se = new ScriptEngine();
 		se.ApplicationArguments = args;
 		se.SetDreamer();
-		se.Run(SourceUnit.Load(asm, "降車ボタン早押し選手権", new string[] { "降車ボタン早押し選手権.rdrx" }), pm);
+		// The entry assembly carries the embedded script.
+		se.Run(SourceUnit.Load(Assembly.GetEntryAssembly(), "降車ボタン早押し選手権", new string[] { "降車ボタン早押し選手権.rdrx" }), pm);
 	}
 }
